@@ -41,15 +41,15 @@ namespace VideoClipAudioExtractor.Tests {
         public void StartOpensTheWindowWithWavSelected() {
             ComboBox    formats = Find<ComboBox>("comboBoxOutputFormats");
             ComboBox    modes = Find<ComboBox>("comboBoxEncodeModes");
+            var         wav = Find<AudioSoundRecorder.AudioSoundRecorder>("audioSoundRecorder1").EncodeFormats.WAV;
 
             Assert.Equal("Extract and resample the audio track from a video clip", m_form.Text);
             Assert.Equal(1, m_form.Icon.Width);
             Assert.InRange(m_form.Left * 2 + m_form.Width - Screen.PrimaryScreen.WorkingArea.Width, -2, 2);
             Assert.Equal(18, formats.Items.Count);
             Assert.Equal("Microsoft WAV (WAV)", formats.SelectedItem);
-            Assert.Equal("PCM 16 bit", modes.Items[0]);
-            Assert.Equal(10, modes.Items.Count);
-            Assert.Equal(0, modes.SelectedIndex);
+            Assert.Equal(wav.GetEncodeModesCount(), modes.Items.Count);
+            Assert.Equal(wav.GetEncodeModeDesc(0), modes.SelectedItem);
         }
 
         [Fact]
@@ -156,6 +156,7 @@ namespace VideoClipAudioExtractor.Tests {
             Find<Button>("buttonAbort").PerformClick();
             Wait(() => m_strMessage != null, 60000);
             Assert.Equal("Audio track extraction aborted by the user", m_strMessage);
+            Assert.InRange(Find<ProgressBar>("progressBar1").Value, 1, 90);
             Assert.False(File.Exists(Output(".ogg")));
             Assert.Equal("Audio track extraction failed due to error SndErr_NoAudioTrack", Extract(3, 0, Video("silent.avi")));
         }
