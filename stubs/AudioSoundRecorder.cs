@@ -494,7 +494,7 @@ namespace AudioSoundRecorder {
             float[]                     Samples = null;
             int                         nRead, nSampleSize;
             long                        nDone = 0, nTotal;
-            short                       nPercentage = 0;
+            short                       nPercentage = 0, nNewPercentage;
             double                      dDuration;
             string                      strCommand;
 
@@ -536,10 +536,8 @@ namespace AudioSoundRecorder {
                         if (sf_write_float(hSndFile, Samples, nRead / 4) != nRead / 4) return enumErrorCodes.SndErr_EncoderFailed;
                     }
                     nDone += nRead;
-                    if (nTotal > 0 && Math.Min(100, nDone * 100 / nTotal) != nPercentage) {
-                        nPercentage = (short)Math.Min(100, nDone * 100 / nTotal);
-                        RaisePerc(nPercentage);
-                    }
+                    nNewPercentage = nTotal > 0 ? (short)Math.Min(100, nDone * 100 / nTotal) : (short)0;
+                    if (nNewPercentage != nPercentage) RaisePerc(nPercentage = nNewPercentage);
                 }
             }
             finally {
