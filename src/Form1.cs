@@ -259,6 +259,8 @@ namespace VideoClipAudioExtractor {
                                                                             // checked.
                                                                             m_ACMCodec = ACMCodecs.m_ACMCodec;
                                                                             m_ACMCodecFormat = ACMCodecs.m_ACMCodecFormat;
+                                                                            // A dialog shown modally is only hidden when it closes
+                                                                            ACMCodecs.Dispose();
 
                                                                             // ForRecording was already set to ACM above; this
                                                                             // also sets ForExporting.
