@@ -388,9 +388,9 @@ namespace VideoClipAudioExtractor {
             // Applied after the file is chosen, so a cancelled dialog never opens the ACM codec
             // picker.
             this.SetOutputFormatAndEncodeMode();
-            // Resampling is disabled, while the custom frequency and channel values are still
-            // assigned below.
-            this.audioSoundRecorder1.EncodeFormats.ResampleMode = AudioSoundRecorder.enumResampleModes.RESAMPLE_MODE_DISABLE;
+            // The track is resampled to the custom frequency and channels, the figures that the
+            // encoders' bitrates and quality were worked out for.
+            this.audioSoundRecorder1.EncodeFormats.ResampleMode = AudioSoundRecorder.enumResampleModes.RESAMPLE_MODE_CUSTOM_FREQ_CUSTOM_CHANS;
             this.audioSoundRecorder1.EncodeFormats.ResampleCustomFrequency = 44100;
             this.audioSoundRecorder1.EncodeFormats.ResampleCustomChannels = 2;
             // Always the same name in the Documents folder, only the extension varying by format.

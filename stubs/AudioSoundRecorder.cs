@@ -30,7 +30,7 @@ namespace AudioSoundRecorder {
         ENCODE_TO_NIST, ENCODE_TO_VOC, ENCODE_TO_IRCAM, ENCODE_TO_W64, ENCODE_TO_PVF, ENCODE_TO_CAF, ENCODE_TO_RAW, ENCODE_TO_FLAC, ENCODE_TO_ACM
     }
 
-    public enum enumResampleModes { RESAMPLE_MODE_DISABLE }
+    public enum enumResampleModes { RESAMPLE_MODE_DISABLE, RESAMPLE_MODE_CUSTOM_FREQ_CUSTOM_CHANS }
 
     // After ENCODE_MP3_PRESET_ come the names of LAME's presets
     public enum enumMp3EncodePresets { ENCODE_MP3_NONE, ENCODE_MP3_PRESET_MEDIUM, ENCODE_MP3_PRESET_STANDARD }
@@ -506,6 +506,10 @@ namespace AudioSoundRecorder {
 
             Info.samplerate = int.Parse(Track["sample_rate"]);
             Info.channels = int.Parse(Track["channels"]);
+            if (EncodeFormats.ResampleMode == enumResampleModes.RESAMPLE_MODE_CUSTOM_FREQ_CUSTOM_CHANS) {
+                Info.samplerate = EncodeFormats.ResampleCustomFrequency;
+                Info.channels = EncodeFormats.ResampleCustomChannels;
+            }
             Info.format = Encoder.SndFileFormat;
             // Formats such as SVX hold one channel only
             if (Info.format != 0 && sf_format_check(ref Info) == 0) Info.channels = 1;
@@ -515,7 +519,7 @@ namespace AudioSoundRecorder {
 
             lock (m_Lock) {
                 if (m_bAborting) return enumErrorCodes.SndErr_Aborted;
-                m_Decoder = StartProcess("ffmpeg -v error -nostdin -i " + Quote(strVideo) + " -map 0:a:0 -f " + (Info.format != 0 ? "f32le" : "s16le") + " -ac " + Info.channels + " -", false);
+                m_Decoder = StartProcess("ffmpeg -v error -nostdin -i " + Quote(strVideo) + " -map 0:a:0 -f " + (Info.format != 0 ? "f32le" : "s16le") + " -ar " + Info.samplerate + " -ac " + Info.channels + " -", false);
                 strCommand = Encoder.GetCommand(strOutput, Info.samplerate, Info.channels);
                 if (strCommand != null) m_Encoder = StartProcess(strCommand, true);
             }
