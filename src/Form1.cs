@@ -201,7 +201,7 @@ namespace VideoClipAudioExtractor {
                                                                             // ResampleCustomFrequency.
                                                                             this.audioSoundRecorder1.EncodeFormats.MP3.CBR = this.audioSoundRecorder1.EncodeFormats.MP3.GetLameEncodingBitrateEx(
                                                                                                                                                         44100, 
-                                                                                                                                                        (short)4);
+                                                                                                                                                        4);
                                                                             this.audioSoundRecorder1.EncodeFormats.MP3.CustomString = "-b 160 --cbr";                                                                             // "-b 160 --cbr"
                                                                             break;
                 case AudioSoundRecorder.enumEncodingFormats.ENCODE_TO_WMA:  this.audioSoundRecorder1.EncodeFormats.WMA.EncodeMode = (AudioSoundRecorder.enumWmaEncodeModes)this.comboBoxEncodeModes.SelectedIndex;
@@ -211,7 +211,7 @@ namespace VideoClipAudioExtractor {
                                                                             this.audioSoundRecorder1.EncodeFormats.WMA.Quality = this.audioSoundRecorder1.EncodeFormats.WMA.GetEncodingVBRQualityEx( 
                                                                                                                                                         44100, 
                                                                                                                                                         2, 
-                                                                                                                                                        (short)0);
+                                                                                                                                                        0);
                                                                             // Receives the same mode cast as the line above, so
                                                                             // the value it returns is tied to the currently
                                                                             // selected WMA mode.
@@ -219,13 +219,13 @@ namespace VideoClipAudioExtractor {
                                                                                                                                                         44100, 
                                                                                                                                                         2, 
                                                                                                                                                         (AudioSoundRecorder.enumWmaEncodeModes)this.comboBoxEncodeModes.SelectedIndex, 
-                                                                                                                                                        (short)0);
+                                                                                                                                                        0);
                                                                             this.audioSoundRecorder1.EncodeFormats.WMA.Profile = 14;
                                                                             break;
                 // Quality, Bitrate and CustomString are all assigned whichever OGG mode is chosen.
                 case AudioSoundRecorder.enumEncodingFormats.ENCODE_TO_OGG:  this.audioSoundRecorder1.EncodeFormats.OGG.EncodeMode = (AudioSoundRecorder.enumOggEncodeModes)this.comboBoxEncodeModes.SelectedIndex;
                                                                             this.audioSoundRecorder1.EncodeFormats.OGG.Quality = 5.0F;                                                                          // Use command line "-q 5" or "-b 96" which produce approximately Bitrate Specification between 128000-160000
-                                                                            this.audioSoundRecorder1.EncodeFormats.OGG.Bitrate = (int)128000;                                                                   // Compressed bitrate(64, 96, 128, 187, 224, 256 kbps)
+                                                                            this.audioSoundRecorder1.EncodeFormats.OGG.Bitrate = 128000;                                                                        // Compressed bitrate(64, 96, 128, 187, 224, 256 kbps)
                                                                             this.audioSoundRecorder1.EncodeFormats.OGG.CustomString = "-b 96";                                                                  // -b 96
                                                                             break;
                 case AudioSoundRecorder.enumEncodingFormats.ENCODE_TO_AAC:  this.audioSoundRecorder1.EncodeFormats.AAC.EncodeMode = (AudioSoundRecorder.enumAacEncodeModes)this.comboBoxEncodeModes.SelectedIndex;
@@ -337,7 +337,7 @@ namespace VideoClipAudioExtractor {
             this.labelExtracting.Text = "Extracting audio track: " + e.nPercentage + "%";
             // The progress bar keeps its default range of 0 to 100. A percentage outside that
             // range would make the Value setter throw.
-            this.progressBar1.Value = (int)e.nPercentage;
+            this.progressBar1.Value = e.nPercentage;
         }
 
         /// <summary>
