@@ -375,15 +375,13 @@ namespace VideoClipAudioExtractor {
         /// Cancelling the file dialog leaves every setting untouched.
         /// </summary>
         private void buttonLoadVideo_Click(object sender, EventArgs e) {
-            DialogResult                    Result;
             AudioSoundRecorder.enumErrorCodes SndResult;
 
             // The first filter lists common video extensions, and "All files" lets the user try
             // any other container.
             this.openFileDialog1.Filter = "Some video formats (*.avi;*.mpg;*.mpeg;*.wmv;*.asx;*.asf;*.mp4;*.vob;*.flv)|*.avi;*.mpg;*.mpeg;*.wmv;*.asx;*.asf;*.mp4;*.vob;*.flv|" + 
                                           "All files (*.*)|*.*";
-            Result = this.openFileDialog1.ShowDialog();
-            if (Result != DialogResult.OK) return;
+            if (this.openFileDialog1.ShowDialog() != DialogResult.OK) return;
 
             // Applied after the file is chosen, so a cancelled dialog never opens the ACM codec
             // picker.
